@@ -17,7 +17,7 @@ public sealed class DoctoralWindow : Window
     /// Activity ids the page may be asked to show. Matching is ordinal and case-sensitive, so
     /// "Home" is rejected.
     /// </summary>
-    private static readonly HashSet<string> Activities = new(StringComparer.Ordinal)
+    internal static readonly HashSet<string> Activities = new(StringComparer.Ordinal)
     {
         "home", "sync", "sequence", "guided", "campaign", "blind", "inverse", "cases", "advanced", "assessment"
     };
