@@ -85,12 +85,12 @@ public sealed class ProgressStore
     public QuizResult Grade(CourseModule module, IReadOnlyDictionary<string, int> answers)
     {
         // Every question needs an answer inside its option range; extra keys for unknown questions
-        // are accepted and stored.
+        // are ignored, so only the module's questions are stored.
         if (!module.Questions.All(q => answers.TryGetValue(q.Id, out int answer) && answer >= 0 && answer < q.Options.Length))
             throw new ArgumentException("Answer every question before checking the lesson.");
         int correct = module.Questions.Count(q => answers[q.Id] == q.CorrectIndex);
         var result = new QuizResult(module.Id, correct, module.Questions.Length, DateTimeOffset.UtcNow,
-            new Dictionary<string, int>(answers));
+            module.Questions.ToDictionary(q => q.Id, q => answers[q.Id]));
         Progress.Attempts[module.Id] = result;
         // Each graded attempt replaces the previous one for that module and is written to disk
         // immediately.
