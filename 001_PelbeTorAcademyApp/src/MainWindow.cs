@@ -42,8 +42,8 @@ public sealed class MainWindow : Window
         languageButton.Click += async (_, _) => await SwitchLanguage();
         chapters.SelectionChanged += async (_, _) => { if (derivations is { } window && chapters.SelectedValue is string id) await Select(window.Ready, () => window.SelectChapter(id), window.Snapshot); };
         activities.SelectionChanged += async (_, _) => { if (doctoral is { } window && activities.SelectedItem is string id) await Select(window.Ready, () => window.SelectActivity(id), window.Snapshot); };
-        captureDerivations.Click += async (_, _) => { if (derivations is { } window) await Capture(window.CaptureReader); };
-        captureDoctoral.Click += async (_, _) => { if (doctoral is { } window) await Capture(window.Capture); };
+        captureDerivations.Click += async (_, _) => { if (derivations is { } window) await Capture(window.Ready, window.CaptureReader); };
+        captureDoctoral.Click += async (_, _) => { if (doctoral is { } window) await Capture(window.Ready, window.Capture); };
         chapters.SelectedValuePath = nameof(DerivationChapter.Id);
         activities.ItemsSource = DoctoralWindow.Activities;
         var root = new StackPanel { Margin = new Thickness(23) };
@@ -158,8 +158,10 @@ public sealed class MainWindow : Window
         { snapshotText.Text = ex.Message; }
     }
 
-    private async Task Capture(Func<string, Task> capture)
+    /// <summary>Saves a PNG of a reader window once its page has loaded.</summary>
+    private async Task Capture(Task<bool> ready, Func<string, Task> capture)
     {
+        if (!await ready) return;
         SaveFileDialog dialog = new() { FileName = "PelbeTor-Academy.png", Filter = "PNG|*.png", OverwritePrompt = true };
         if (dialog.ShowDialog(this) != true) return;
         try { await capture(dialog.FileName); }
