@@ -139,8 +139,8 @@ public sealed class CalibrationWorkshopWindow:AcademyWindow{
             // failed calculation.
             if(page.Result is null)return;
             SaveFileDialog dialog=new(){FileName="Academy-synthetic-example.json",Filter="JSON|*.json",OverwritePrompt=true};
-            // Only IOException is caught; other failures while saving are not handled here.
-            if(dialog.ShowDialog(this)==true){try{File.WriteAllText(dialog.FileName,JsonSerializer.Serialize(new{schema="synthetic-teaching-simulation",application="PelbeTor Academy",data=page.Result},CourseRepository.Json));}catch(IOException ex){MessageBox.Show(this,ex.Message);}}
+            // A file that cannot be written, for lack of rights among other causes, is reported in a message.
+            if(dialog.ShowDialog(this)==true){try{File.WriteAllText(dialog.FileName,JsonSerializer.Serialize(new{schema="synthetic-teaching-simulation",application="PelbeTor Academy",data=page.Result},CourseRepository.Json));}catch(Exception ex) when(ex is IOException or UnauthorizedAccessException){MessageBox.Show(this,ex.Message);}}
         }
     }
     /// <summary>

@@ -133,6 +133,8 @@ public sealed class DerivationWindow : Window
                 try
                 {
                     if (closed) return;
+                    // A navigation cancelled by the guard above, such as an outside link, is no load failure.
+                    if (e.WebErrorStatus == CoreWebView2WebErrorStatus.OperationCanceled) return;
                     if (!e.IsSuccess)
                     {
                         status.Text = language == "en" ? "The mathematical reader could not be loaded." : "No se ha podido cargar el recorrido matemático.";
@@ -232,7 +234,8 @@ public sealed class DerivationWindow : Window
 
     public async Task CaptureReader(string path)
     {
+        var web = view.CoreWebView2 ?? throw new InvalidOperationException("Mathematical reader not loaded.");
         await using var image = File.Create(path);
-        await view.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, image);
+        await web.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, image);
     }
 }

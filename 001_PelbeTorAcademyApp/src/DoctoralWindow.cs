@@ -128,6 +128,8 @@ public sealed class DoctoralWindow : Window
                 if (closed) return;
                 try
                 {
+                    // A navigation cancelled by the guard above, such as an outside link, is no load failure.
+                    if (e.WebErrorStatus == CoreWebView2WebErrorStatus.OperationCanceled) return;
                     if (!e.IsSuccess) { ready.TrySetResult(false); status.Text = language == "en" ? "The doctoral activities could not load." : "No se pudieron cargar las actividades doctorales."; return; }
                     // The language is pushed only after WaitReady confirms AcademyWeb exists.
                     // Calling setLanguage earlier would throw in the page.
@@ -192,7 +194,8 @@ public sealed class DoctoralWindow : Window
     public async Task Capture(string path)
     {
         if (closed) return;
+        var web = view.CoreWebView2 ?? throw new InvalidOperationException("Doctoral activities are not loaded.");
         await using var file = File.Create(path);
-        await view.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, file);
+        await web.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, file);
     }
 }
