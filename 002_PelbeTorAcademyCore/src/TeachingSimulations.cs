@@ -68,7 +68,7 @@ public static class TeachingSimulations {
         // The true b carries ratio^2, so a ratio of 1.10 makes the data decay 1.21 times faster
         // than nominal b predicts. ToArray fixes the noise draws, because the points are
         // enumerated several times below.
-        var points = Enumerable.Range(0, 24).Select(i => { var q = .08 + .88*i/23.0; var nominalShape = bMax * q * q; var trueB = Computed(nominalShape * actualToNominalGradientRatio * actualToNominalGradientRatio, "True b"); return new GradientPoint(q*100, nominalShape, trueB, Math.Exp(-trueB*referenceSi) + noisePercent/100.0*random.Next()); }).ToArray();
+        var points = Enumerable.Range(0, 24).Select(i => { var fraction = .08 + .88*i/23.0; var nominalB = bMax * fraction * fraction; var trueB = Computed(nominalB * actualToNominalGradientRatio * actualToNominalGradientRatio, "True b"); return new GradientPoint(fraction*100, nominalB, trueB, Math.Exp(-trueB*referenceSi) + noisePercent/100.0*random.Next()); }).ToArray();
         var fit = FitExponential(points.Select(p=>p.BNominalSi).ToArray(), points.Select(p=>p.Signal).ToArray());
         // Fitting against nominal b returns Dref*ratio^2, so the square root recovers the ratio.
         // The result is null when the fit gives no physical D.
@@ -94,14 +94,14 @@ public static class TeachingSimulations {
         Positive(diffusion1E9, nameof(diffusion1E9)); Finite(meanVelocityMicrometresPerSecond, nameof(meanVelocityMicrometresPerSecond)); Nonnegative(velocityHalfWidthMicrometresPerSecond, nameof(velocityHalfWidthMicrometresPerSecond)); Noise(noisePercent);
         // Gradient and timing values are not checked here because PgseB validates them. Velocities
         // in µm/s are converted to m/s by 1e-6 below.
-        var g=gradientMilliTeslaPerMetre*.001; var d=deltaMilliseconds*.001; var D=bigDeltaMilliseconds*.001; var bMax=PgseB(g,d,D);
+        var g=gradientMilliTeslaPerMetre*.001; var delta=deltaMilliseconds*.001; var bigDelta=bigDeltaMilliseconds*.001; var bMax=PgseB(g,delta,bigDelta);
         var random=new SeededNormal(seed); var s=noisePercent/100.0;
         var points=Enumerable.Range(0,65).Select(i=>{
             // The gradient fraction p runs from 0 to 1 in 65 steps. Both b and q are evaluated at
             // that fraction.
-            var p=i/64.0; var b=bMax*p*p; var q=Gamma1H*g*d*p;
-            var phaseV=Computed(q*D*meanVelocityMicrometresPerSecond*1e-6, "Velocity phase");
-            var phaseW=Computed(q*D*velocityHalfWidthMicrometresPerSecond*1e-6, "Velocity-width phase");
+            var p=i/64.0; var b=bMax*p*p; var q=Gamma1H*g*delta*p;
+            var phaseV=Computed(q*bigDelta*meanVelocityMicrometresPerSecond*1e-6, "Velocity phase");
+            var phaseW=Computed(q*bigDelta*velocityHalfWidthMicrometresPerSecond*1e-6, "Velocity-width phase");
             // For a uniform velocity spread of half-width a, the signal is scaled by
             // sinc(q*a*Delta). That factor can go negative, and its magnitude can rise again at
             // side lobes.
