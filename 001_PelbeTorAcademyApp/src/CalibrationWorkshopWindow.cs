@@ -98,7 +98,7 @@ public sealed class CalibrationWorkshopWindow:AcademyWindow{
         stack.Children.Add(MainWindow.Text(label,12,false));
         // Defaults are written with the invariant culture so that N parses them back to the same
         // number whatever the UI culture is.
-        TextBox box=new(){Text=value.ToString(System.Globalization.CultureInfo.InvariantCulture),ToolTip=label};
+        TextBox box=new(){Text=value.ToString(CultureInfo.InvariantCulture),ToolTip=label};
         // Assigning by key means that a repeated key replaces the earlier box in Fields, while
         // both boxes stay on screen.
         page.Fields[key]=box;stack.Children.Add(box);page.Inputs.Children.Add(stack);

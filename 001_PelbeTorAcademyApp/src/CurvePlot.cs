@@ -56,7 +56,7 @@ public sealed class CurvePlot : FrameworkElement
             var x = left + i * (right - left) / 4; var y = bottom - i * (bottom - top) / 4;
             dc.DrawLine(axis, new Point(x, top), new Point(x, bottom));
             dc.DrawLine(axis, new Point(left, y), new Point(right, y));
-            dc.DrawText(Text(x0 + i * (x1 - x0) / 4 is var xv ? xv.ToString("G3") : "", 12), new Point(x - 12, bottom + 8));
+            dc.DrawText(Text((x0 + i * (x1 - x0) / 4).ToString("G3"), 12), new Point(x - 12, bottom + 8));
             dc.DrawText(Text((y0 + i * (y1 - y0) / 4).ToString("G3"), 12), new Point(6, y - 8));
         }
         dc.DrawText(Text(XLabel, 12), new Point(left + (right - left) * .35, bottom + 28));
@@ -75,20 +75,20 @@ public sealed class CurvePlot : FrameworkElement
             // Keeps a label near the right edge inside the plot by shifting it left.
             dc.DrawText(label, new Point(Math.Min(right - label.Width, x + 5), top + 6));
         }
-        var leg = left;
+        var legendX = left;
         foreach (var curve in Curves)
         {
             var pen = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString(curve.Color)), 2);
             // Points are joined in their stored order and are not sorted by X.
             var ordered = curve.Points.Where(p => double.IsFinite(p.X) && double.IsFinite(p.Y)).ToArray();
             for (var i = 1; i < ordered.Length; i++) dc.DrawLine(pen, P(ordered[i - 1]), P(ordered[i]));
-            dc.DrawLine(pen, new Point(leg, 19), new Point(leg + 18, 19));
+            dc.DrawLine(pen, new Point(legendX, 19), new Point(legendX + 18, 19));
             var formattedLabel = Text(curve.Label, 12);
-            dc.DrawText(formattedLabel, new Point(leg + 23, 10));
+            dc.DrawText(formattedLabel, new Point(legendX + 23, 10));
             // Each legend entry is placed after the previous one; entries can run past the right
             // edge, because nothing wraps them.
-            leg += formattedLabel.Width + 50;
+            legendX += formattedLabel.Width + 50;
         }
     }
-    FormattedText Text(string text, double size = 12) => new(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), size, Brushes.DarkSlateGray, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
+    FormattedText Text(string text, double size = 12) => new(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), size, Brushes.DarkSlateGray, VisualTreeHelper.GetDpi(this).PixelsPerDip);
 }

@@ -77,7 +77,7 @@ public sealed class DoctoralWindow : Window
     private static bool Local(string uri)
         => Uri.TryCreate(uri, UriKind.Absolute, out var parsed)
            && parsed.Scheme == Uri.UriSchemeHttps && parsed.Host == Host;
-    private static void Reference(string uri)
+    private static void OpenReference(string uri)
     {
         // Only https links without user info are passed to the system browser. Anything else is
         // silently dropped.
@@ -109,8 +109,8 @@ public sealed class DoctoralWindow : Window
             web.Settings.AreDevToolsEnabled = false;
             web.Settings.AreDefaultContextMenusEnabled = false;
             web.PermissionRequested += (_, e) => e.State = CoreWebView2PermissionState.Deny;
-            web.NavigationStarting += (_, e) => { if (!Local(e.Uri)) { e.Cancel = true; if (e.IsUserInitiated) Reference(e.Uri); } };
-            web.NewWindowRequested += (_, e) => { e.Handled = true; if (e.IsUserInitiated) Reference(e.Uri); };
+            web.NavigationStarting += (_, e) => { if (!Local(e.Uri)) { e.Cancel = true; if (e.IsUserInitiated) OpenReference(e.Uri); } };
+            web.NewWindowRequested += (_, e) => { e.Handled = true; if (e.IsUserInitiated) OpenReference(e.Uri); };
             web.WebResourceRequested += (_, e) =>
             {
                 // Ordinal prefix checks on the scheme. Every other off-host request gets an empty
